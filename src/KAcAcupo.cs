@@ -37,8 +37,9 @@ namespace KAcAcupoBD
         String g_valueB;
 
         /// <summary>
-        /// On a communication error or timeout this reconnects, logs in again and retries once. A
-        /// failure during the retry is not caught here and reaches the caller unwrapped.
+        /// On a communication error or timeout this reconnects and logs in again. The updates are
+        /// sent again only when the channel had already failed before the call, since otherwise
+        /// the server may have applied them; a failure during the retry reaches the caller unwrapped.
         /// </summary>
         public Object AS_ApplyUpdates(String ProviderName, Object Delta, Int32 MaxErrors, out Int32 ErrorCount, ref Object OwnerData)
         {
@@ -57,7 +58,7 @@ namespace KAcAcupoBD
             {
                 throw new System.Runtime.InteropServices.COMException(fx.Message);
             }
-            catch (CommunicationException cx)
+            catch (CommunicationObjectFaultedException)
             {
                 // The faulted channel cannot be reused, so a new one is built and the session is
                 // logged in again before the retry.
@@ -67,13 +68,17 @@ namespace KAcAcupoBD
                 if (returnValue == null) { return DBNull.Value; }
                 return returnValue;
             }
+            catch (CommunicationException cx)
+            {
+                InicializaServer();
+
+                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + Message);
+            }
             catch (TimeoutException ex)
             {
                 InicializaServer();
 
-                returnValue = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (returnValue == null) { return DBNull.Value; }
-                return returnValue;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -494,8 +499,9 @@ namespace KAcAcupoBD
         }
 
         /// <summary>
-        /// Retries once after reconnecting, on either a lost connection or a timeout. The statement
-        /// therefore runs twice if the first attempt reached the server before the link dropped.
+        /// Reconnects on either a lost connection or a timeout. The statement is sent again only
+        /// when the channel had already failed before the call, as otherwise the server may have
+        /// run it.
         /// </summary>
         public int EjecutarSQL(Object pDataIN, out Object pDataOUT, out string pStError)
         {
@@ -512,7 +518,7 @@ namespace KAcAcupoBD
             {
                 throw new System.Runtime.InteropServices.COMException(fx.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationObjectFaultedException)
             {
                 InicializaServer();
 
@@ -522,15 +528,17 @@ namespace KAcAcupoBD
                 pDataOUT = dataOut;
                 return iReturn;
             }
-            catch (TimeoutException)
+            catch (CommunicationException cx)
             {
                 InicializaServer();
 
-                Object[] pData = (Object[])pDataIN;
-                Object[] dataOut;
-                int iReturn = com.EjecutarSQL(pData, out dataOut, out pStError);
-                pDataOUT = dataOut;
-                return iReturn;
+                throw new COMException(cx.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                InicializaServer();
+
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -562,8 +570,10 @@ namespace KAcAcupoBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // Replaces the channel reference without closing the previous one.
+            // Replaces the channel and releases the previous one, which may have faulted.
+            IKAcAcupoWCF previous = com;
             com = new ServiceWrapper<IKAcAcupoWCF>(valueA, valueB).Channel;
+            if (previous != null) { ((IClientChannel)previous).Abort(); }
         }
 
         void OnChannelFaulted(object sender, EventArgs e)

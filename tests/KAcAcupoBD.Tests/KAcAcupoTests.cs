@@ -3,7 +3,11 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using KAcAcupoBD;
+using KAcAcupoBD.ServiceReference;
 using Xunit;
 
 /// <summary>
@@ -13,8 +17,21 @@ using Xunit;
 public class KAcAcupoTests : IDisposable
 {
     static readonly string Address = FreeAddress();
-    static readonly ServiceHost Server = AppServer.AppServer.Open(Address, "KAcAcupo");
+    static readonly ServiceHost Server = Open(Address, new DropAfterRun());
     readonly KAcAcupo bridge = Connect(Address);
+
+    /// <summary>
+    /// Opens the stand-in server for one session at a time. Mono's listener may otherwise take a
+    /// new connection before it has let go of a closed one, and then it stops accepting.
+    /// </summary>
+    static ServiceHost Open(string address, DropAfterRun drop)
+    {
+        var server = new ServiceHost(typeof(AppServer.AppServer));
+        server.AddServiceEndpoint(typeof(IKAcAcupoWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://" + address + "/KAcAcupo").EndpointBehaviors.Add(drop);
+        server.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1 });
+        server.Open();
+        return server;
+    }
 
     static string FreeAddress()
     {
@@ -201,22 +218,52 @@ public class KAcAcupoTests : IDisposable
         Assert.Equal("AS_GetParams: the provider name is empty", fault.Message);
     }
 
+    /// <summary>When armed, drops the link after the server ran a call, before its answer is sent.</summary>
+    class DropAfterRun : IEndpointBehavior, IDispatchMessageInspector
+    {
+        public bool Armed;
+
+        public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext) { return null; }
+
+        public void BeforeSendReply(ref Message reply, object correlationState)
+        {
+            if (Armed) { Armed = false; OperationContext.Current.Channel.Abort(); }
+        }
+
+        public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+        {
+            endpointDispatcher.DispatchRuntime.MessageInspectors.Add(this);
+        }
+
+        public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
+        public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime) { }
+        public void Validate(ServiceEndpoint endpoint) { }
+    }
+
     [Fact]
-    public void AfterALostLinkOnlyRetryingMembersReconnectAndLogInAgain()
+    public void AfterALostLinkWritesAreNotSentAgainAndOnlyRetryingMembersLogInAgain()
     {
         string address = FreeAddress();
-        ServiceHost server = AppServer.AppServer.Open(address, "KAcAcupo");
-        KAcAcupo retrying = Connect(address), notRetrying = Connect(address);
-        server.Close();
-        server = AppServer.AppServer.Open(address, "KAcAcupo");
+        var drop = new DropAfterRun();
+        ServiceHost server = Open(address, drop);
         try
         {
+            KAcAcupo writer = Connect(address);
             object dataOut;
             string error;
-            retrying.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error);
-            Assert.Equal(new object[] { "EjecutarSQL [ana  ] {SELECT 1}" }, dataOut);
-            var lost = Assert.Throws<COMException>(() => notRetrying.Generic(new object[] { "a" }, out dataOut));
+            drop.Armed = true;
+            var lost = Assert.Throws<COMException>(() => writer.EjecutarSQL(new object[] { "UPDATE" }, out dataOut, out error));
             Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", lost.Message);
+            int errorCount;
+            object ownerData = "o";
+            drop.Armed = true;
+            Assert.Throws<COMException>(() => writer.AS_ApplyUpdates("P", new byte[] { 1 }, 0, out errorCount, ref ownerData));
+            Assert.Equal(1, writer.EjecutarSQL(new object[] { "UPDATE" }, out dataOut, out error));
+            Assert.Equal(new object[] { "EjecutarSQL [ana  ] {UPDATE}" }, dataOut);
+            drop.Armed = true;
+            lost = Assert.Throws<COMException>(() => writer.Generic(new object[] { "a" }, out dataOut));
+            Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", lost.Message);
+            Assert.Throws<COMException>(() => writer.Generic(new object[] { "a" }, out dataOut));
         }
         finally
         {
