@@ -9,7 +9,7 @@ namespace KAcAcupoBD
     /// </summary>
     [Guid("315E2BA9-366A-4AAA-B667-2EADD5957B08"), ComVisible(true)] public interface IKAcAcupo
     {
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String hostPort, String service);
         int ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError);
         int Generic(Object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor();

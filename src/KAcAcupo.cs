@@ -33,8 +33,8 @@ namespace KAcAcupoBD
         /// Endpoint arguments kept from Set_Appserver so a reconnect can build a new channel with
         /// the same values.
         /// </summary>
-        String g_valueA;
-        String g_valueB;
+        String g_hostPort;
+        String g_service;
 
         /// <summary>
         /// On a communication error or timeout this reconnects and logs in again. The updates are
@@ -560,19 +560,19 @@ namespace KAcAcupoBD
         private void InicializaServer()
         {
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_hostPort, g_service);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) { throw new System.Runtime.InteropServices.COMException(g_Txterror); }
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String hostPort, String service)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_hostPort = hostPort;
+            g_service = service;
 
             // Replaces the channel and releases the previous one, which may have faulted.
             IKAcAcupoWCF previous = com;
-            com = new ServiceWrapper<IKAcAcupoWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKAcAcupoWCF>(hostPort, service).Channel;
             if (previous != null) { ((IClientChannel)previous).Abort(); }
         }
 
