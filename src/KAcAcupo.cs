@@ -20,7 +20,7 @@ namespace KAcAcupoBD
         /// User-facing text sent in place of the exception message for timeouts and, in some
         /// methods, lost connections; callers see the exception type name followed by this text.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         IKAcAcupoWCF com = null;
         /// <summary>
         /// Kept from the last ProgramLogin so InicializaServer can repeat the same login after
@@ -72,13 +72,13 @@ namespace KAcAcupoBD
             {
                 InicializaServer();
 
-                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
 
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -176,7 +176,7 @@ namespace KAcAcupoBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -202,7 +202,7 @@ namespace KAcAcupoBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -228,7 +228,7 @@ namespace KAcAcupoBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -254,7 +254,7 @@ namespace KAcAcupoBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -282,7 +282,7 @@ namespace KAcAcupoBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -352,11 +352,11 @@ namespace KAcAcupoBD
             }
             catch (CommunicationException cx)
             {
-                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -379,11 +379,11 @@ namespace KAcAcupoBD
             }
             catch (CommunicationException cx)
             {
-                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -404,11 +404,11 @@ namespace KAcAcupoBD
             }
             catch (System.ServiceModel.CommunicationException cx)
             {
-                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -433,11 +433,11 @@ namespace KAcAcupoBD
             }
             catch (CommunicationException cx)
             {
-                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -460,11 +460,11 @@ namespace KAcAcupoBD
             }
             catch (CommunicationException cx)
             {
-                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -486,11 +486,11 @@ namespace KAcAcupoBD
             }
             catch (CommunicationException cx)
             {
-                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(cx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -532,13 +532,13 @@ namespace KAcAcupoBD
             {
                 InicializaServer();
 
-                throw new COMException(cx.GetType().FullName + "  " + Message);
+                throw new COMException(cx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
 
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
