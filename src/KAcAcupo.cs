@@ -120,7 +120,7 @@ namespace KAcAcupoBD
             {
                 throw new System.Runtime.InteropServices.COMException(fx.Message);
             }
-            catch (CommunicationException cx)
+            catch (CommunicationException)
             {
                 // The retry reuses acParams. Since the service passes it by ref, it may already
                 // hold what the failed call changed.
@@ -130,7 +130,7 @@ namespace KAcAcupoBD
                 Params = "";
                 return rValue;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 InicializaServer();
 
@@ -166,7 +166,7 @@ namespace KAcAcupoBD
             {
                 throw new System.Runtime.InteropServices.COMException(fx.Message);
             }
-            catch (CommunicationException cx)
+            catch (CommunicationException)
             {
                 // Only lost connections are retried here. A timeout is reported with the
                 // inactivity message and no reconnect.
@@ -194,7 +194,7 @@ namespace KAcAcupoBD
             {
                 throw new System.Runtime.InteropServices.COMException(fx.Message);
             }
-            catch (CommunicationException cx)
+            catch (CommunicationException)
             {
                 InicializaServer();
 
@@ -220,7 +220,7 @@ namespace KAcAcupoBD
             {
                 throw new System.Runtime.InteropServices.COMException(fx.Message);
             }
-            catch (CommunicationException cx)
+            catch (CommunicationException)
             {
                 InicializaServer();
 
@@ -246,7 +246,7 @@ namespace KAcAcupoBD
             {
                 throw new System.Runtime.InteropServices.COMException(fx.Message);
             }
-            catch (CommunicationException cx)
+            catch (CommunicationException)
             {
                 InicializaServer();
 
