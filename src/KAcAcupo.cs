@@ -97,7 +97,7 @@ namespace KAcAcupoBD
             Object[] acParams;
             // The service expects an object array; a single value is wrapped in an array of one
             // element.
-            if (Params is Object[] && !(Params is DBNull))
+            if (Params is Object[])
             {
                 acParams = (Object[])Params;
             }
@@ -157,7 +157,7 @@ namespace KAcAcupoBD
                 acData = new object[1];
                 acData[0] = "";
             }
-            else { acData = (Object[])Data; };
+            else { acData = (Object[])Data; }
             try
             {
                 return com.AS_DataRequest(ProviderName, acData);
@@ -451,8 +451,7 @@ namespace KAcAcupoBD
             try
             {
                 Object[] pData = (Object[])pDataIN;
-                int iReturn = com.GenerarRMT(pData);
-                return iReturn;
+                return com.GenerarRMT(pData);
             }
             catch (FaultException fx)
             {
